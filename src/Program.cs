@@ -234,14 +234,22 @@ namespace Minecraft_Launcher_V1
         }
         static void SetDefaultAudioOutputDevice()
         {
-            // Create an instance of MMDeviceEnumerator
-            MMDeviceEnumerator deviceEnumerator = new MMDeviceEnumerator();
+            try
+            {
+                // Create an instance of MMDeviceEnumerator
+                MMDeviceEnumerator deviceEnumerator = new MMDeviceEnumerator();
 
-            // Get the default audio endpoint
-            MMDevice defaultDevice = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+                // Get the default audio endpoint; this throws when there is no active output device
+                MMDevice defaultDevice = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
 
-            // Set volume to ensure sound isn't muted
-            defaultDevice.AudioEndpointVolume.Mute = false;
+                // Set volume to ensure sound isn't muted
+                defaultDevice.AudioEndpointVolume.Mute = false;
+            }
+            catch (Exception ex)
+            {
+                // The game still starts and the settings are still saved
+                Console.WriteLine($"Could not unmute the default audio output: {ex.Message}");
+            }
         }
 
         /// <summary>

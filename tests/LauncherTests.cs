@@ -77,6 +77,12 @@ namespace LauncherTests
             string missing = Path.Combine(work, "missing.wav");
             (output, _) = Run($"-javaFilePath={gameFolder}", "-javaFileName=game.jar", $"-soundFilePath={missing}");
             Assert.Contains($"Error:\nSound file not found: {missing}\n", output);
+
+            File.Delete(settings);
+            (output, _) = Run("", new Dictionary<string, string> { ["NAUDIO_NO_DEVICE"] = "1" },
+                $"-javaFilePath={gameFolder}", "-javaFileName=game.jar", $"-soundFilePath={sound}");
+            Assert.Matches("(?s)Output:\nUsername: \n.*Closing\n", output);
+            Assert.True(File.Exists(settings));
         }
 
         [Fact]

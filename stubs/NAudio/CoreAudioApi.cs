@@ -1,7 +1,9 @@
 // Stand-in for the Windows audio device that NAudio.CoreAudioApi reaches through COM, which this
 // machine lacks. Only what the launcher calls: each endpoint keeps its mute state in memory and
-// writes a line to standard error each time Mute is set.
+// writes a line to standard error each time Mute is set. With NAUDIO_NO_DEVICE set, the machine
+// has no audio output device and GetDefaultAudioEndpoint throws as COM does (E_NOTFOUND).
 using System;
+using System.Runtime.InteropServices;
 
 namespace NAudio.CoreAudioApi
 {
@@ -23,6 +25,10 @@ namespace NAudio.CoreAudioApi
     {
         public MMDevice GetDefaultAudioEndpoint(DataFlow dataFlow, Role role)
         {
+            if (Environment.GetEnvironmentVariable("NAUDIO_NO_DEVICE") != null)
+            {
+                throw new COMException("Element not found. (0x80070490)", unchecked((int)0x80070490));
+            }
             return new MMDevice(new AudioEndpointVolume(dataFlow, role));
         }
     }
